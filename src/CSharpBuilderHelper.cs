@@ -14,7 +14,7 @@ namespace EldeRen.Builder
 		{
 			string packageName;
 			string className;
-			Utils.ParseName(fullName.Trim(), out packageName, out className);
+			EldeRen.Utils.Utils.ParseName(fullName.Trim(), out packageName, out className);
 			packageName = packageName.Replace("\\\\", ".");
 			packageName = packageName.Replace("\\", ".");
 			return packageName + className;
@@ -27,7 +27,7 @@ namespace EldeRen.Builder
 		{
 			string packageName;
 			string className;
-			Utils.ParseName(fileName.Trim(), out packageName, out className);
+			EldeRen.Utils.Utils.ParseName(fileName.Trim(), out packageName, out className);
 			packageName = packageName.Replace('-', '\\');
 			return packageName + className;
 		}

@@ -117,7 +117,7 @@ namespace EldeRen.Builder
 						int sp = s.IndexOf(" ");
 
 						// The IO direction is the third item of the matching type entry.
-						this.parms.Add(new ObjectParm(s.Substring(sp + 1), s.Substring(0, sp), gxToCsharpIO((string)((ArrayList)types[i])[2] )));
+						this.parms.Add(new ObjectParm(s.Substring(sp + 1), s.Substring(0, sp), gxToCsharpIO((string)((ArrayList)types[i])[3] )));
 					}
 				}
 			}
@@ -136,7 +136,7 @@ namespace EldeRen.Builder
 			if ((string)pred[0] == "ij_usercontrol_directory_i(" && !string.IsNullOrEmpty(platformBuilder.staticPath) && platformBuilder.staticPath != ".")
 			{
 				string directory = (string)pred[1];
-				this.platformBuilder.CopyFolder(directory, platformBuilder.staticPath + "\\" + directory, obd);
+				this.platformBuilder.CopyFolder(directory, platformBuilder.staticPath + Path.DirectorySeparatorChar + directory, obd);
 			}
 
 		}
@@ -159,8 +159,8 @@ namespace EldeRen.Builder
 		{
 			string fn = CSharpBuilderHelper.FullnameToFilename(name.Trim());
 			if (targetType == "exe")
-				return "bin\\" + fn + ".exe";
-			return "bin\\" + fn + ".dll";
+				return "bin" + Path.DirectorySeparatorChar + fn + ".exe";
+			return "bin" + Path.DirectorySeparatorChar + fn + ".dll";
 		}
 
 		protected override string buildTargetRelativeName(string name)
@@ -180,7 +180,7 @@ namespace EldeRen.Builder
 		{
 			string packageName;
 			string className;
-			Utils.ParseName(name, out packageName, out className);
+			EldeRen.Utils.Utils.ParseName(name, out packageName, out className);
 			if (packageName.Length > 0)
 				return (packageName + className.Substring(1) + ".cs");
 			else
@@ -503,7 +503,7 @@ namespace EldeRen.Builder
 			foreach (ObjectReference objRef in obj.References)
 			{
 				if (objRef.Type == ObjectReferenceType.ExternalAssembly)
-					sw.WriteLine(String.Format("/r:bin\\{0}", objRef.Reference));
+					sw.WriteLine(String.Format("/r:bin" + Path.DirectorySeparatorChar + "{0}", objRef.Reference));
 			}
 		}
 	}

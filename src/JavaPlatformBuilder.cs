@@ -193,12 +193,12 @@ namespace EldeRen.Builder
 					string tablePrefix = new FileInfo(imagesFile).Name.Replace("Images.txt", "");
 					// Each "<prefix>Images.txt" has a matching "<prefix>Resources" folder that is
 					// copied to the static path.
-					CopyFolder(tablePrefix + "Resources", staticPath + "\\" + tablePrefix + "Resources", obd, forceCopy);
+					CopyFolder(tablePrefix + "Resources", staticPath + Path.DirectorySeparatorChar + tablePrefix + "Resources", obd, forceCopy);
 				}
 				try
 				{
 					if (Directory.Exists("Help"))
-						CopyFolder("Help", staticPath + "\\" + helpPath, obd);
+						CopyFolder("Help", staticPath + Path.DirectorySeparatorChar + helpPath, obd);
 				}
 				catch
 				{
@@ -207,10 +207,10 @@ namespace EldeRen.Builder
 				{
 					if (Directory.Exists("gxmetadata"))
 					{
-						// Metadata goes one level above the classes folder, so "WEB-INF\classes\"
+						// Metadata goes one level above the classes folder, so "WEB-INF/classes/"
 						// is removed from the destination.
-						string metadataPath = destinationPath.Replace("WEB-INF\\classes\\", "");
-						CopyFolder("gxmetadata", metadataPath + "\\gxmetadata", obd, "*.*", metadataPath, true);
+						string metadataPath = destinationPath.Replace("WEB-INF" + Path.DirectorySeparatorChar + "classes" + Path.DirectorySeparatorChar, "");
+						CopyFolder("gxmetadata", metadataPath + Path.DirectorySeparatorChar + "gxmetadata", obd, "*.*", metadataPath, true);
 					}
 				}
 				catch

@@ -27,9 +27,9 @@ namespace EldeRen.Builder
 			{
 				target = target.Substring(0, target.LastIndexOf('.'));
 			}
-			// A working folder ending in "\web" selects generator 12, which the Java platform
+			// A working folder ending in "/web" selects generator 12, which the Java platform
 			// builder treats as a web app; otherwise 11.
-			short generatorNo = (short)(Directory.GetCurrentDirectory().ToLower().EndsWith("\\web") ? 12 : 11);
+			short generatorNo = (short)(Directory.GetCurrentDirectory().ToLower().EndsWith(Path.DirectorySeparatorChar + "web") ? 12 : 11);
 			short trace = 3;
 			string traceStr = System.Environment.GetEnvironmentVariable("trace");
 			// A non-numeric value throws here and stops the program before any build.

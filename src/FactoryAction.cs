@@ -1,0 +1,8 @@
+namespace EldeRen.Builder
+{
+	public enum FactoryAction
+	{
+		CompileAndExecute,
+		CompileOnly
+	}
+}

@@ -1,0 +1,11 @@
+namespace EldeRen.Builder
+{
+	public enum ObjectReferenceType
+	{
+		Leaf,
+		External,
+		Copy,
+		InnerRef,
+		ExternalAssembly
+	}
+}
