@@ -31,8 +31,14 @@ namespace EldeRen.Builder
 			return Path.Combine(destination, Path.GetFileName(name));
 		}
 
+		/// <summary>
+		/// Copies the file, creating the folder first; a file that is its own destination is left
+		/// as it is.
+		/// </summary>
 		public override bool Make(CalledObjectCollection sourcesToInclude)
 		{
+			if (Path.GetFullPath(SourceName) == Path.GetFullPath(AssemblyName))
+				return true;
 			Directory.CreateDirectory(Directory.GetParent(Path.GetFullPath(AssemblyName)).FullName);
 			platformBuilder.monitor.Msg(2, "Copying: " + SourceName + " to " + AssemblyName, 2, -2);
 			File.Copy(SourceName, AssemblyName, true);
