@@ -21,7 +21,7 @@ namespace EldeRen.Builder
 		}
 
 		/// <summary>
-		/// Turns dashes in the package part back into backslashes.
+		/// Turns dots and dashes in the package part back into backslashes.
 		/// </summary>
 		public static string FilenameToFullname (string fileName)
 		{
@@ -29,6 +29,7 @@ namespace EldeRen.Builder
 			string className;
 			EldeRen.Utils.Utils.ParseName(fileName.Trim(), out packageName, out className);
 			packageName = packageName.Replace('-', '\\');
+			packageName = packageName.Replace('.', '\\');
 			return packageName + className;
 		}
 	}

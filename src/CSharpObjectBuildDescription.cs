@@ -117,7 +117,7 @@ namespace EldeRen.Builder
 						int sp = s.IndexOf(" ");
 
 						// The IO direction is the third item of the matching type entry.
-						this.parms.Add(new ObjectParm(s.Substring(sp + 1), s.Substring(0, sp), gxToCsharpIO((string)((ArrayList)types[i])[3] )));
+						this.parms.Add(new ObjectParm(s.Substring(sp + 1), s.Substring(0, Math.Max(sp, 0)), gxToCsharpIO((string)((ArrayList)types[i])[3] )));
 					}
 				}
 			}

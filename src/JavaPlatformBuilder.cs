@@ -213,8 +213,9 @@ namespace EldeRen.Builder
 						CopyFolder("gxmetadata", metadataPath + Path.DirectorySeparatorChar + "gxmetadata", obd, "*.*", metadataPath, true);
 					}
 				}
-				catch
+				catch (Exception e)
 				{
+					Console.WriteLine(e.Message);
 				}
 			}
 		}

@@ -43,7 +43,7 @@ namespace EldeRen.Builder.Tests
 		{
 			using (ModelFolder model = mainAndProcedure())
 			{
-				model.Write("aFoo_CallFactory.cs", "", "state15_1_aLib.ari", "obj_i(prc, 3).\nmain_i('').\n", "aLib.cs", "class aLib { }");
+				model.Write("aFoo_CallFactory.cs", "", "state15_1_aLib.ari", "obj_i(prc, 3).\nmain_i('').\nobj_parms_i(['x'], [[x, int, in]]).\n", "aLib.cs", "class aLib { }");
 				Assert.True(model.Build(15, "aFoo", "dll"), model.Output);
 				Assert.Equal(new string[] { "/target:exe", "/nologo", "/r:System.Runtime.Remoting.dll", "/r:GxBaseBuilder.dll",
 					"/out:bin/aFoo.exe", "aFoo.cs", "aBar.cs" }, File.ReadAllLines("aFoo.rsp"));

@@ -150,6 +150,7 @@ namespace EldeRen.Builder.Tests
 		{
 			Assert.Equal("a.b.C", CSharpBuilderHelper.FullnameToFilename("a\\b\\C"));
 			Assert.Equal("a\\b\\C", CSharpBuilderHelper.FilenameToFullname("a-b-C"));
+			Assert.Equal("a\\b\\C", CSharpBuilderHelper.FilenameToFullname(CSharpBuilderHelper.FullnameToFilename("a\\b\\C")));
 			Assert.Equal("C", CSharpBuilderHelper.FullnameToFilename("C"));
 		}
 	}
