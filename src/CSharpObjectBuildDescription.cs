@@ -410,11 +410,7 @@ namespace EldeRen.Builder
 			{
 				string objName = calledObject.SourceName.Trim();
 				if (objName.Length > 0)
-				{
-					string className = calledObject.ClassName;
-					ObjectCalledInfo objInfo = (ObjectCalledInfo)objCalledInfoStore[className];
 					sw.WriteLine(objName);
-				}
 			}
 			sw.Close();
 		}
