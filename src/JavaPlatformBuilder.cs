@@ -167,8 +167,8 @@ namespace EldeRen.Builder
 				}
 				// Only the folder of this path is used: it is where loose Images.txt files are
 				// collected.
-				FileInfo i = new FileInfo(Path.Combine(Path.Combine(".", package), "Images.txt"));
-                String path = i.DirectoryName;
+				FileInfo packageImages = new FileInfo(Path.Combine(Path.Combine(".", package), "Images.txt"));
+                String path = packageImages.DirectoryName;
 
                 foreach (String fullName in Directory.GetFiles(".", "*Images.txt", SearchOption.AllDirectories))
                 {
@@ -228,15 +228,15 @@ namespace EldeRen.Builder
 		{
 			getMainCallTree(isReorg);
 			string obj;
-			string ccFilterFilePath = compilePath + "compile" + this.generatorNo.ToString() + "_" + this.modelNo.ToString() + "_";
-			foreach (string allC in Directory.GetFiles(this.compilePath, "*.gxc"))
+			string compileFilePrefix = compilePath + "compile" + this.generatorNo.ToString() + "_" + this.modelNo.ToString() + "_";
+			foreach (string gxcFile in Directory.GetFiles(this.compilePath, "*.gxc"))
 			{
-				if (allC.Contains(ccFilterFilePath))
+				if (gxcFile.Contains(compileFilePrefix))
 				{
-					obj = allC.Remove(allC.LastIndexOf(".gxc")).Replace(ccFilterFilePath, "");
+					obj = gxcFile.Remove(gxcFile.LastIndexOf(".gxc")).Replace(compileFilePrefix, "");
 					if (isInMainCallTree(obj, mainInfo))
 					{
-						obd.addReference(new ObjectReference(obj, (object)null, ObjectReferenceType.InnerRef, true));
+						obd.addReference(new ObjectReference(obj, null, ObjectReferenceType.InnerRef, true));
 					}
 				}
 			}
